@@ -355,7 +355,7 @@ namespace EVVIVAN
                 }
             }
             ret = Encoding.UTF8.GetString(ms.ToArray());
-            _log.log(isER ? LogLevel.Error : LogLevel.Debug, ret);
+            _log.log(isER ? LogLevel.ERROR : LogLevel.DEBUG, ret);
 
             // Every frame, malformed or not, is stored as the answer.
             _rb.set(ret);

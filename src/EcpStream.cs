@@ -69,11 +69,7 @@ namespace EVVIVAN
         //
         // bmp外字を画面フォントで印刷
         //
-        void PrintBmpFont(int no, string data)
-        {
-            // Default body kept in sync with EcpStream.PrintBmpFont, which replaces it.
-            Command($@"RC{no:000};{data}");
-        }
+        void PrintBmpFont(int no, string data);
 
 
         //

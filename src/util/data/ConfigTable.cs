@@ -35,7 +35,7 @@ namespace EVVIVAN.util.data
             DataTable table = new(name);
             table.Columns.Add("Key", typeof(string));
             f(table.Columns.Add("Description", typeof(string)), "");
-            f(table.Columns.Add("DataType", typeof(string)), Enum.GetName(DataType.String)!);
+            f(table.Columns.Add("DataType", typeof(string)), Enum.GetName(typeof(DataType), DataType.String)!);
             f(table.Columns.Add("Value", typeof(string)), "");
             f(table.Columns.Add("ToolTip", typeof(string)), "");
             f(table.Columns.Add("ValueList", typeof(string)), "");
@@ -104,7 +104,7 @@ namespace EVVIVAN.util.data
         }
         public void Add(string key, string description, DataType type, string value)
         {
-            _tbl.Rows.Add(key, description, Enum.GetName(type), value);
+            _tbl.Rows.Add(key, description, Enum.GetName(typeof(DataType), type), value);
         }
         public void AcceptChanges()
         {

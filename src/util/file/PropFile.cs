@@ -12,7 +12,7 @@ namespace EVVIVAN.util.file
     /// </summary>
     public class PropFile
     {
-        private OrderedDictionary<string, string> _props = new();
+        private Dictionary<string, string> _props = new();
 
         private Encoding? _enc = null;
 

@@ -50,7 +50,7 @@ namespace EVVIVAN.util.file
             }
             if ((acces & FileAccess.Read) != 0)
             {
-                _sr = new StreamReader(_fs, enc, detectEncodingFromByteOrderMarks: true, bufferSize: -1, leaveOpen: true);
+                _sr = new StreamReader(_fs, enc, detectEncodingFromByteOrderMarks: true, bufferSize: 1024, leaveOpen: true);
             }
         }
 
