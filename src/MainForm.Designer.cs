@@ -45,6 +45,7 @@ namespace EVVIVAN
             tabMaint = new TabPage();
             tab4 = new Tab4();
             pnlBottom = new Panel();
+            btnAddRow = new Button();
             btnPrint = new Button();
             lblState = new Label();
             tabMain.SuspendLayout();
@@ -90,6 +91,7 @@ namespace EVVIVAN
             // 
             // gridPrintValues
             // 
+            gridPrintValues.AllowUserToAddRows = false;
             gridPrintValues.Dock = DockStyle.Fill;
             gridPrintValues.Location = new System.Drawing.Point(3, 3);
             gridPrintValues.Name = "gridPrintValues";
@@ -110,6 +112,7 @@ namespace EVVIVAN
             // 
             // gridPrintFormat
             // 
+            gridPrintFormat.AllowUserToAddRows = false;
             gridPrintFormat.Dock = DockStyle.Fill;
             gridPrintFormat.Location = new System.Drawing.Point(3, 3);
             gridPrintFormat.Name = "gridPrintFormat";
@@ -130,6 +133,7 @@ namespace EVVIVAN
             // 
             // gridPrintBarcord
             // 
+            gridPrintBarcord.AllowUserToAddRows = false;
             gridPrintBarcord.Dock = DockStyle.Fill;
             gridPrintBarcord.Location = new System.Drawing.Point(3, 3);
             gridPrintBarcord.Name = "gridPrintBarcord";
@@ -150,6 +154,7 @@ namespace EVVIVAN
             // 
             // gridPrintOthers
             // 
+            gridPrintOthers.AllowUserToAddRows = false;
             gridPrintOthers.Dock = DockStyle.Fill;
             gridPrintOthers.Location = new System.Drawing.Point(3, 3);
             gridPrintOthers.Name = "gridPrintOthers";
@@ -170,6 +175,7 @@ namespace EVVIVAN
             // 
             // gridConfig
             // 
+            gridConfig.AllowUserToAddRows = false;
             gridConfig.Dock = DockStyle.Fill;
             gridConfig.Location = new System.Drawing.Point(3, 3);
             gridConfig.Name = "gridConfig";
@@ -198,6 +204,7 @@ namespace EVVIVAN
             // 
             // pnlBottom
             // 
+            pnlBottom.Controls.Add(btnAddRow);
             pnlBottom.Controls.Add(btnPrint);
             pnlBottom.Controls.Add(lblState);
             pnlBottom.Dock = DockStyle.Bottom;
@@ -205,6 +212,17 @@ namespace EVVIVAN
             pnlBottom.Name = "pnlBottom";
             pnlBottom.Size = new System.Drawing.Size(1024, 56);
             pnlBottom.TabIndex = 1;
+            // 
+            // btnAddRow
+            // 
+            btnAddRow.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            btnAddRow.Location = new System.Drawing.Point(721, 7);
+            btnAddRow.Name = "btnAddRow";
+            btnAddRow.Size = new System.Drawing.Size(143, 42);
+            btnAddRow.TabIndex = 2;
+            btnAddRow.Text = "行追加";
+            btnAddRow.UseVisualStyleBackColor = true;
+            btnAddRow.Click += btnAddRow_Click;
             // 
             // btnPrint
             // 
@@ -270,6 +288,7 @@ namespace EVVIVAN
         private TabPage tabMaint;
         private Tab4 tab4;
         private Panel pnlBottom;
+        private Button btnAddRow;
         private Button btnPrint;
         private Label lblState;
     }

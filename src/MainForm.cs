@@ -36,6 +36,15 @@ namespace EVVIVAN
                 }
             }
         }
+        // Mono の DataGridView は新規行(*)への入力で落ちるため、印刷データの行はボタンで追加する
+        private void btnAddRow_Click(object sender, EventArgs e)
+        {
+            var tbl = App.Data.PrintData.Tables["PrintValues"]!;
+            tbl.Rows.Add(tbl.NewRow());
+            tabMain.SelectedTab = tabValues;
+            gridPrintValues.CurrentCell = gridPrintValues[0, gridPrintValues.Rows.Count - 1];
+            gridPrintValues.Focus();
+        }
         private void btnPrint_Click(object sender, EventArgs e)
         {
             CommitEdits();

@@ -41,7 +41,7 @@ namespace EVVIVAN
                 // dropped, leaving 30, and the append brings it back to 31.
                 if (t.Lines.Length > 30)
                 {
-                    t.Lines = t.Lines.Skip(1).ToArray();
+                    t.Text = t.Text.Substring(t.Text.IndexOf('\n') + 1);
                 }
                 if (!t.IsDisposed)
                 {
