@@ -230,7 +230,7 @@ namespace EVVIVAN
                         string xt = (string)r["BarcordType"];
                         string o1 = (string)r["Option1"];
                         string o2 = (string)r["Option2"];
-                        _ = (string)r["Option3"];
+                        string o3 = (string)r["Option3"];
 
 			switch (xt)
                         {
@@ -255,12 +255,11 @@ namespace EVVIVAN
                             case "B":
                                 {
                                     int gfw = gw;
-                                    // Option2 is read twice, as the integer for ups and as the
-                                    // check character for chk; a single character such as "3" is
-                                    // taken by both.
+                                    // Option2 is the integer for ups and Option3 the check
+                                    // character for chk.
                                     int fcw = Int32.TryParse(o1, out int n) ? n : -1;
                                     int ups = Int32.TryParse(o2, out int m) ? m : 1;
-                                    char chk = Char.TryParse(o2, out char c) ? c : ' ';
+                                    char chk = Char.TryParse(o3, out char c) ? c : ' ';
                                     gp = Check.Area(gp, 1, 99, 2);
                                     gfw = Check.Area(gfw, 1, 99, 2);
                                     // When Option1 is missing or out of range, the width falls

@@ -82,8 +82,7 @@ namespace EVVIVAN
                 {
                     var tbl = LoadColumnTable(file);
                     ComboData.Tables.Add(tbl);
-                    // The check runs after the add, so up to 11 tables are kept, not 10.
-                    if (ComboData.Tables.Count > 10) { break; } // ファイル数が多い場合はとりあえず10個にする。
+                    if (ComboData.Tables.Count >= 10) { break; } // ファイル数が多い場合はとりあえず10個にする。
                 }
                 string defFile = DefaultDataPath;
                 // The default file is imported over freshly built defaults. Without it, the
@@ -421,7 +420,7 @@ namespace EVVIVAN
                                 try
                                 {
                                     // Throws when the format is bad. The warning is then logged
-                                    // and the copy loop below still runs.
+                                    // and the table is skipped.
                                     ConfigTable.Importable(itbl); // インポート可能なコンフィグかの確認。フォーマット不良の場合はExceptionが飛ぶ。
                                     foreach (DataRow row in itbl.Rows)
                                     {
@@ -439,21 +438,6 @@ namespace EVVIVAN
                                 catch
                                 {
                                     Logger.warn($"テーブル({itblName})の形式不良");
-                                }
-
-                                // The key/value copy is repeated here outside the try, so on a
-                                // format error the casts may throw and end the whole import in the
-                                // outer catch.
-                                foreach (DataRow srcRow in itbl.Rows)
-                                {
-                                    var key = (string)srcRow["Key"];
-                                    var val = srcRow["Value"];
-                                    var dstRow = tbl.Rows.Find(key);
-                                    if (dstRow is not null) { dstRow["Value"] = val; }
-                                    else
-                                    {
-                                        Logger.warn($"不要な設定行('{itblName}':'{val}')が破棄されます。");
-                                    }
                                 }
                             }
                             else

@@ -166,9 +166,9 @@ namespace EVVIVAN
 
         public void FormatBmpFont(int no,int x, int y, int w, int h, string ff, int p = 0, int dir=0, char deco = 'B')
         {
-            // The pitch sign is '-' for values of 0 or below, but the number is formatted as
-            // given, so -3 becomes "--03".
-            Command($"PC{no:000};{x:0000},{y:0000},{w:0},{h:0},{ff},{(p<=0?'-':'+')}{p:00},{dir:00},{deco}");
+            // The pitch sign is '-' for values of 0 or below, followed by the magnitude, so -3
+            // becomes "-03".
+            Command($"PC{no:000};{x:0000},{y:0000},{w:0},{h:0},{ff},{(p<=0?'-':'+')}{Math.Abs(p):00},{dir:00},{deco}");
         }
 
         public void PrintBmpFont(int no, string data)
@@ -179,7 +179,7 @@ namespace EVVIVAN
         public void FormatOepnFont(int no, int x, int y, int w, int h, int o = 0, string ff = "CJK",int drv = 0,int p = 0, int dir = 0, char deco = 'B')
         {
             // Outline font commands are always sent as UTF-8, regardless of DefaultEncoding.
-            Command($"PV{no:00};{x:0000},{y:0000},{w:0000},{h:0000},{o:0},{ff},{drv:0},{(p <= 0 ? '-' : '+')}{p:000},{dir:00},{deco}", Encoding.UTF8);
+            Command($"PV{no:00};{x:0000},{y:0000},{w:0000},{h:0000},{o:0},{ff},{drv:0},{(p <= 0 ? '-' : '+')}{Math.Abs(p):000},{dir:00},{deco}", Encoding.UTF8);
         }
 
         public void PrintOutlineFont(int no, string data)

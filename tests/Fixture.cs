@@ -43,6 +43,11 @@ namespace EVVIVAN.Tests
             Directory.SetCurrentDirectory(dir);
             // 連番はフォルダごとに読み直す
             typeof(AppData).GetField("_count", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(App.Data, null);
+            // 前のテストのフォームが残した購読を外す
+            foreach (var (type, target, name) in new (Type, object?, string)[] { (typeof(App), null, "OnDebug"), (typeof(App), null, "ChangeState"), (typeof(AppData), App.Data, "OnLoadPrintData") })
+            {
+                type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)!.SetValue(target, null);
+            }
             if (App.initialized) { App.Data.Initialize(); } else { App.Initialize(); }
             Log.Clear();
             if (printer != null)

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Text;
+using System.Text.RegularExpressions;
 using EVVIVAN.util.logging;
 using Xunit;
 
@@ -107,7 +108,8 @@ namespace EVVIVAN.Tests
                 printer.WaitClosed(++connections);
             }
 
-            Find<TextBox>("txtCommands").Text = "# コメント\r\n\r\nRC001;あ\r\nWS";
+            string extra = string.Concat(Enumerable.Range(2, 6).Select(i => $"\r\nRC00{i};x"));
+            Find<TextBox>("txtCommands").Text = "# コメント\r\n\r\nRC001;あ\r\nWS" + extra;
             Click("btnTest1");
             Find<RadioButton>("rbUTF8").Checked = true;
             Click("btnTest1");
@@ -120,8 +122,9 @@ namespace EVVIVAN.Tests
 
             var frames = printer.Frames;
             Assert.Equal(App.SJIS.GetBytes("RC001;あ"), frames[0]);
-            Assert.Equal(Encoding.UTF8.GetBytes("RC001;あ"), frames[2]);
-            Assert.Equal(["WS", "RC001;あ", "WS", "U1;0530", "U2;0530", "WR", "IR", "WV"], printer.Commands.Skip(1));
+            Assert.Equal(Encoding.UTF8.GetBytes("RC001;あ"), frames[8]);
+            string[] test = ["RC001;あ", "WS", "RC002;x", "RC003;x", "RC004;x", "RC005;x", "RC006;x", "RC007;x"];
+            Assert.Equal([.. test.Skip(1), .. test, "U1;0530", "U2;0530", "WR", "IR", "WV"], printer.Commands.Skip(1));
             var log = Find<TextBox>("txtLog");
             var end = DateTime.Now.AddSeconds(5);
             while (!log.Text.Contains("[SOH][STX]FW 1.23") && DateTime.Now < end)
@@ -132,6 +135,9 @@ namespace EVVIVAN.Tests
             Assert.Contains("[SOH][STX]MODEL-X,SN0042[ETX][EOT][CR][LF]", log.Text);
             Assert.Contains("[SOH][STX]FW 1.23[ETX][EOT][CR][LF]", log.Text);
             Assert.Contains("EcpStream Command: WR", log.Text);
+            // 31行を超えると先頭を捨て、各行は1件のログのまま
+            Assert.Equal(31, log.Lines.Length);
+            Assert.All(log.Lines, l => Assert.True(Regex.Matches(l, @"\d\d:\d\d:\d\d\.\d:").Count <= 1, l));
         }
 
         [Fact]
