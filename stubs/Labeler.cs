@@ -32,7 +32,7 @@ while (true)
         frame.Add((byte)b);
         // 1コマンド = ESC テキスト LF NUL
         if (b != 0 || frame.Count < 2 || frame[^2] != 0x0A) { continue; }
-        var body = frame.SkipWhile(x => x == 0x1B).Take(frame.Count - 3).ToArray();
+        var body = frame.GetRange(1, frame.Count - 3).ToArray();
         frame.Clear();
         string cmd = Decode(body);
         Console.WriteLine(cmd);
