@@ -744,7 +744,7 @@ namespace EVVIVAN
                 isON |= cd == "40" || cd == "41";
                 if (!isON)
                 {
-                    throw new InvalidOperationException($"オンライン状態ではありません({isON})");
+                    throw new InvalidOperationException($"オンライン状態ではありません({sta})");
                 }
                 // 印刷設定
                 PrintConfig();

@@ -90,7 +90,7 @@ namespace EVVIVAN
                 // called.
                 if (File.Exists(defFile))
                 {
-                    LoadDefaultPrintData();
+                    if (!LoadDefaultPrintData()) { MakePrintData(); } // 読込不良は既定値で起動
                 }
                 else
                 {
@@ -476,7 +476,7 @@ namespace EVVIVAN
         public int ReadCounter(string key, int min = 0)
         {
             var pf = Counter;
-            if (!pf.ContainsKey(key)) { return 0; }
+            if (!pf.ContainsKey(key)) { return min; }
             return pf.ReadInt(key);
         }
 

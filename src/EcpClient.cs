@@ -58,10 +58,11 @@ namespace EVVIVAN
             if (_tcp is not null) { Disconnect(); }
 
             var tcp = new TcpClient();
-            tcp.Connect(ip, port);
+            try { tcp.Connect(ip, port); } catch { tcp.Close(); throw; }
             _tcp = tcp;
-            // The loop exits once _tcp becomes null, so Disconnect also stops it.
-            _ = ThreadPool.QueueUserWorkItem(RecieveProc);
+            // The loop runs only while _tcp is its own socket, so Disconnect or a new Connect
+            // stops it.
+            _ = ThreadPool.QueueUserWorkItem(RecieveProc, tcp);
 
             IsConnected = true;
             doChangeState(IsConnected);
@@ -78,6 +79,7 @@ namespace EVVIVAN
                     // The field is cleared before Close, so the receive loop sees null and stops
                     // instead of reading a closed socket.
                     var tmp = _tcp;
+                    if (tmp is null) { return ret; } // 受信ループと同時に切断した場合
                     _tcp = null;
                     tmp.Close();
                 }
@@ -270,7 +272,8 @@ namespace EVVIVAN
 
         private void RecieveProc(object? stateInfo)
         {
-            while (_tcp is not null)
+            var tcp = (TcpClient)stateInfo!;
+            while (_tcp == tcp)
             {
                 try
                 {
@@ -282,10 +285,10 @@ namespace EVVIVAN
                     }
                     else
                     {
-                        if (_tcp.Available > 0)
+                        if (tcp.Available > 0)
                         {
-                            var ns = _tcp.GetStream();
-                            var len = _tcp.Available;
+                            var ns = tcp.GetStream();
+                            var len = tcp.Available;
                             var dat = new byte[len];
                             var cnt = ns.Read(dat, 0, len);
                             // A short read drops the whole chunk without any notice.
@@ -300,8 +303,8 @@ namespace EVVIVAN
                 }
                 catch (Exception ex)
                 {
-                    doOnError(ex);
-                    Disconnect();
+                    // 切断済みの古いソケットのエラーは、新しい接続を切らない。
+                    if (_tcp == tcp) { doOnError(ex); Disconnect(); }
                     break;
                 }
             }
@@ -326,12 +329,11 @@ namespace EVVIVAN
         private void AnalyzeRecieve(byte[] d, int cnt)
         {
             // A reply split across reads is judged one chunk at a time, so either part can be
-            // logged as an error. Fewer than 4 bytes makes the index checks throw, which ends the
-            // receive loop.
+            // logged as an error. A chunk too short for the head or tail counts as malformed.
             string ret = "";
 
-            bool head = d[0] == Bytes.SOH && d[1] == Bytes.STX;
-            bool tail = d[cnt - 4] == Bytes.ETX && d[cnt - 3] == Bytes.EOT && d[cnt - 2] == Bytes.CR && d[cnt - 1] == Bytes.LF;
+            bool head = cnt >= 2 && d[0] == Bytes.SOH && d[1] == Bytes.STX;
+            bool tail = cnt >= 4 && d[cnt - 4] == Bytes.ETX && d[cnt - 3] == Bytes.EOT && d[cnt - 2] == Bytes.CR && d[cnt - 1] == Bytes.LF;
             bool isER = (!(head & tail));
 
             using var ms = new MemoryStream();
@@ -354,7 +356,7 @@ namespace EVVIVAN
                     default: ms.WriteByte(b); break;
                 }
             }
-            ret = Encoding.UTF8.GetString(ms.ToArray());
+            ret = Encoding.GetString(ms.ToArray());
             _log.log(isER ? LogLevel.ERROR : LogLevel.DEBUG, ret);
 
             // Every frame, malformed or not, is stored as the answer.

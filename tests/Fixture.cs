@@ -92,6 +92,8 @@ namespace EVVIVAN.Tests
         private int _closed;
         /// <summary>WS への応答。null なら答えない</summary>
         public string? Status = "0010000";
+        /// <summary>true なら応答の末尾 [CR][LF] を 150ms 遅れて送る</summary>
+        public bool SplitReplies;
 
         public FakePrinter()
         {
@@ -128,7 +130,9 @@ namespace EVVIVAN.Tests
                         if (reply != null)
                         {
                             byte[] r = [0x01, 0x02, .. Encoding.ASCII.GetBytes(reply), 0x03, 0x04, 0x0D, 0x0A];
-                            ns.Write(r, 0, r.Length);
+                            int head = SplitReplies ? r.Length - 2 : r.Length;
+                            ns.Write(r, 0, head);
+                            if (SplitReplies) { Thread.Sleep(150); ns.Write(r, head, 2); }
                         }
                     }
                     Interlocked.Increment(ref _closed);

@@ -88,6 +88,12 @@ namespace EVVIVAN.Tests
             Assert.Equal(9200, App.Data.Config.GetInt("PrintPort"));
             Assert.Equal("C", App.Data.Config.GetString("FeedType"));
             Assert.Equal(77, Fixture.Row("PrintFormat", 3)["X"]);
+
+            // 読めないファイルなら既定値で起動する
+            File.WriteAllText("Temp/PrintData.labeldata", "壊れたファイル");
+            App.Data.Initialize();
+            Assert.Equal(5, App.Data.PrintData.Tables.Count);
+            Assert.Equal(9100, App.Data.Config.GetInt("PrintPort"));
         }
 
         [Fact]

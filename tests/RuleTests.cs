@@ -59,6 +59,45 @@ namespace EVVIVAN.Tests
         }
 
         [Fact]
+        public void A_reply_split_across_reads_keeps_the_connection()
+        {
+            using var printer = new FakePrinter { SplitReplies = true };
+            Fixture.Fresh(printer);
+            var client = App.Client;
+            client.Connect("127.0.0.1", printer.Port);
+            try
+            {
+                Assert.Equal("MODEL-X", client.GetAnser("IR"));
+                // 2バイトだけの末尾が届いても受信ループは続く
+                Thread.Sleep(300);
+                Assert.True(client.IsConnected);
+                Assert.Equal("FW 1.23", client.GetAnser("WV"));
+            }
+            finally { client.Disconnect(); }
+            Assert.Equal(1, Fixture.Log.Count("ERROR: [CR][LF]"));
+        }
+
+        [Fact]
+        public void Reconnecting_while_connected_leaves_one_receive_loop()
+        {
+            using var printer = new FakePrinter();
+            Fixture.Fresh(printer);
+            // 受信ループがすぐ動けるだけのスレッドを用意する
+            ThreadPool.SetMinThreads(16, 16);
+            ThreadPool.GetAvailableThreads(out int before, out _);
+            for (int i = 0; i < 6; i++)
+            {
+                App.Client.Connect("127.0.0.1", printer.Port);
+                // 50ms 周期の途中で次の接続をする
+                Thread.Sleep(125);
+            }
+            ThreadPool.GetAvailableThreads(out int after, out _);
+            App.Client.Disconnect();
+
+            Assert.Equal(1, before - after);
+        }
+
+        [Fact]
         public void Barcodes_and_other_text_follow_their_widths_check_character_and_value_modes()
         {
             using var printer = new FakePrinter();
@@ -203,6 +242,16 @@ namespace EVVIVAN.Tests
             shorter.WriteInt("a", 1);
             shorter.Save("p.prop");
             Assert.Equal("a=1" + Environment.NewLine, File.ReadAllText("p.prop"));
+
+            // 末尾の \ はエスケープされ、次の行と繋がらない
+            var slash = new PropFile();
+            slash.WriteString("dir", @"C:\Temp\");
+            slash.WriteInt("n", 2);
+            slash.Save("p.prop");
+            var back = new PropFile();
+            back.Load("p.prop");
+            Assert.Equal(@"C:\Temp\", back.ReadString("dir"));
+            Assert.Equal(2, back.ReadInt("n"));
         }
 
         [Fact]

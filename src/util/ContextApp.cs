@@ -54,8 +54,8 @@ namespace EVVIVAN.util
             // ホックされてないと起こらんはず
             var _ = SJIS;
 
-            // とりあえず、ExePath
-            AppKey = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(System.Windows.Forms.Application.ExecutablePath)));
+            // とりあえず、ExePath (MakeAppKeyで指定済みならそのまま)
+            if (AppKey == "") { AppKey = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(System.Windows.Forms.Application.ExecutablePath))); }
         }
 
         /// <summary>
@@ -99,6 +99,8 @@ namespace EVVIVAN.util
                 // Local\: 同一ログインセッション内 Global\: 管理者権限他
                 // System権限やリモートデスクトップの別セッションでも使いたいなら、Global を使う。
                 AppObj = new Mutex(true, @$"Global\{{{AppKey}}}", out check);
+                // 所有できなかったMutexは保持しない。
+                if (!check) { AppObj.Dispose(); AppObj = null; }
             }
             // check is the createdNew flag: false means another process already holds a mutex with
             // this name.

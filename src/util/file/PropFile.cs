@@ -43,9 +43,9 @@ namespace EVVIVAN.util.file
                     continue;
                 }
 
-                // A trailing backslash joins the next line; at end of file the backslash is simply
-                // removed.
-                while (line.EndsWith('\\'))
+                // An odd number of trailing backslashes joins the next line (an even number is an
+                // escaped backslash written by Save); at end of file the backslash is simply removed.
+                while ((line.Length - line.TrimEnd('\\').Length) % 2 == 1)
                 {
                     line = line[..^1];
                     var tmp = textFile.ReadLine()?.TrimStart();
