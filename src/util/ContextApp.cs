@@ -55,7 +55,7 @@ namespace EVVIVAN.util
             var _ = SJIS;
 
             // とりあえず、ExePath (MakeAppKeyで指定済みならそのまま)
-            if (AppKey == "") { AppKey = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(System.Windows.Forms.Application.ExecutablePath))); }
+            if (AppKey == "") { MakeAppKey(); }
         }
 
         /// <summary>
