@@ -13,19 +13,19 @@ namespace EVVIVAN
     /// </summary>
     internal class EcpClient
     {
-        private class ReciveBuffer
+        private class ReceiveBuffer
         {
             public string Data = "";
-            public bool Recieved = false;
+            public bool Received = false;
             public void reset()
             {
                 Data = "";
-                Recieved = false;
+                Received = false;
             }
             public void set(string data)
             {
                 Data = data;
-                Recieved = true;
+                Received = true;
             }
         }
 
@@ -34,7 +34,7 @@ namespace EVVIVAN
 
 
         public event EventHandler<byte[]>? OnSend;
-        public event EventHandler<byte[]>? OnRecieve;
+        public event EventHandler<byte[]>? OnReceive;
         public event EventHandler<Boolean>? ChangeState;
         public event EventHandler<Exception>? OnError;
 
@@ -62,7 +62,7 @@ namespace EVVIVAN
             _tcp = tcp;
             // The loop runs only while _tcp is its own socket, so Disconnect or a new Connect
             // stops it.
-            _ = ThreadPool.QueueUserWorkItem(RecieveProc, tcp);
+            _ = ThreadPool.QueueUserWorkItem(ReceiveProc, tcp);
 
             IsConnected = true;
             doChangeState(IsConnected);
@@ -96,8 +96,8 @@ namespace EVVIVAN
         {
             OnSend?.Invoke(this, data);
         }
-        protected void doOnRecieve(byte[] data) {
-            OnRecieve?.Invoke(this, data);
+        protected void doOnReceive(byte[] data) {
+            OnReceive?.Invoke(this, data);
         }
         protected void doOnError(Exception ex)
         {
@@ -170,7 +170,7 @@ namespace EVVIVAN
                 for (; (DateTime.Now - st).TotalMilliseconds < Timeup;)
                 {
                     // コマンドによっては回答が来ないのでタイムアウトまで待って終了する。
-                    if (_rb.Recieved) { break; }
+                    if (_rb.Received) { break; }
                     Thread.Sleep(50);
                 }
             }
@@ -184,7 +184,7 @@ namespace EVVIVAN
             }
             return ret;
         }
-        public string GetAnser(string cmd)
+        public string GetAnswer(string cmd)
         {
             string ret = "";
             if (_tcp is null) { return ret; }
@@ -206,7 +206,7 @@ namespace EVVIVAN
                 {
                     // Takes 7 characters at offset 10 of the logged reply text. Control bytes are
                     // already expanded there, so "[SOH][STX]" takes up the first 10 characters.
-                    if(_rb.Recieved) { ret = _rb.Data.Substring(10,7); break; }
+                    if(_rb.Received) { ret = _rb.Data.Substring(10,7); break; }
                     Thread.Sleep(50);
                 }
             }
@@ -219,7 +219,7 @@ namespace EVVIVAN
 
         public string GetStatus()
         {
-            return GetAnser("WS");
+            return GetAnswer("WS");
         }
 
         public bool Feed(int cnt)
@@ -270,7 +270,7 @@ namespace EVVIVAN
         }
 
 
-        private void RecieveProc(object? stateInfo)
+        private void ReceiveProc(object? stateInfo)
         {
             var tcp = (TcpClient)stateInfo!;
             while (_tcp == tcp)
@@ -294,8 +294,8 @@ namespace EVVIVAN
                             // A short read drops the whole chunk without any notice.
                             if (cnt == len)
                             {
-                                doOnRecieve(dat);
-                                AnalyzeRecieve(dat,cnt);
+                                doOnReceive(dat);
+                                AnalyzeReceive(dat,cnt);
                             }
                         }
                         Thread.Sleep(50);
@@ -326,7 +326,7 @@ namespace EVVIVAN
         //  末尾 [ETX][EOT][CR][LF]
         //  それ以外はエラーとしてログ出力
         //
-        private void AnalyzeRecieve(byte[] d, int cnt)
+        private void AnalyzeReceive(byte[] d, int cnt)
         {
             // A reply split across reads is judged one chunk at a time, so either part can be
             // logged as an error. A chunk too short for the head or tail counts as malformed.
@@ -364,6 +364,6 @@ namespace EVVIVAN
             return;
         }
 
-        private ReciveBuffer _rb = new ReciveBuffer();
+        private ReceiveBuffer _rb = new ReceiveBuffer();
     }
 }

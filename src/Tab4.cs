@@ -167,7 +167,7 @@ namespace EVVIVAN
                 logger.info($"接続 -> {ip}:{port}");
                 client.Connect(ip, port);
                 logger.info($"プリンタ情報取得コマンド");
-                client.GetAnser("IR");
+                client.GetAnswer("IR");
             }
             catch (Exception ex)
             {
@@ -192,7 +192,7 @@ namespace EVVIVAN
                 logger.info($"接続 -> {ip}:{port}");
                 client.Connect(ip, port);
                 logger.info($"バージョン情報取得コマンド");
-                client.GetAnser("WV");
+                client.GetAnswer("WV");
             }
             catch (Exception ex)
             {

@@ -67,11 +67,11 @@ namespace EVVIVAN.Tests
             client.Connect("127.0.0.1", printer.Port);
             try
             {
-                Assert.Equal("MODEL-X", client.GetAnser("IR"));
+                Assert.Equal("MODEL-X", client.GetAnswer("IR"));
                 // 2バイトだけの末尾が届いても受信ループは続く
                 Thread.Sleep(300);
                 Assert.True(client.IsConnected);
-                Assert.Equal("FW 1.23", client.GetAnser("WV"));
+                Assert.Equal("FW 1.23", client.GetAnswer("WV"));
             }
             finally { client.Disconnect(); }
             Assert.Equal(1, Fixture.Log.Count("ERROR: [CR][LF]"));
