@@ -200,7 +200,7 @@ namespace EVVIVAN
                     {
                         gw = Check.MinMax(gw, 20, 1500);
                         gh = Check.MinMax(gh, 20, 1500);
-                        p.FormatOepnFont(xn, xx, xy, gw, gh, 0, xf, 0, gp, dir, 'B');
+                        p.FormatOutlineFont(xn, xx, xy, gw, gh, 0, xf, 0, gp, dir, 'B');
                     }
                     else
                     {
@@ -302,7 +302,7 @@ namespace EVVIVAN
                             gw = Check.MinMax(gw, 20, 1500);
                             gh = Check.MinMax(gh, 20, 1500);
                             gp = Check.MinMax(gp, -512, 512);
-                            p.FormatOepnFont(xn, xx, xy, gw, gh, 0, xt, 0, gp, dir, 'B');
+                            p.FormatOutlineFont(xn, xx, xy, gw, gh, 0, xt, 0, gp, dir, 'B');
                         }
                         else
                         {

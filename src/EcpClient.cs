@@ -118,7 +118,7 @@ namespace EVVIVAN
                 // The buffer is emptied before the write, so if sending fails the queued commands
                 // are lost rather than sent again later.
                 var bs = _data.ToArray();               // ストリームからデータを取ってきて。
-                _data.ResetStrem();                     // ストリーム初期化
+                _data.ResetStream();                    // ストリーム初期化
                     
                 var ns = _tcp.GetStream();              // 送信
                 ns.Write(bs, 0, bs.Length);

@@ -8,7 +8,7 @@ namespace EVVIVAN
     {
         void Command(string cmd);
         void Command(string cmd, Encoding enc);
-        void ResetStrem();
+        void ResetStream();
 
         //
         // 用紙送り
@@ -36,7 +36,7 @@ namespace EVVIVAN
         //          'E' 剥離(センサ無視)
         // 送り速度  2:通常, 4:倍速(デフォルト), 6:最速, 8:特別
         //
-        void Feed(int senser =2,int cut = 0,char feed ='C',int speed=4,int rebon=0);
+        void Feed(int sensor =2,int cut = 0,char feed ='C',int speed=4,int rebon=0);
 
 
         //
@@ -63,7 +63,7 @@ namespace EVVIVAN
         // drv    ドライバ種類
         // p      フォントピッチ
         //
-        void FormatOepnFont(int no, int x, int y, int w, int h, int o = 0, string ff= "CJK",int drv = 0, int p = 0, int dir = 0, char deco = 'B');
+        void FormatOutlineFont(int no, int x, int y, int w, int h, int o = 0, string ff= "CJK",int drv = 0, int p = 0, int dir = 0, char deco = 'B');
 
 
         //
@@ -107,9 +107,9 @@ namespace EVVIVAN
         // ラベル発行コマンド
         //  count 印刷枚数
         //  cut:  カット間隔
-        //  senser: センサ種別
+        //  sensor: センサ種別
         //
-        void Print(int count, int cut = 0, int senser = 2, char mode ='C', int speed = 4, int rebon = 0);
+        void Print(int count, int cut = 0, int sensor = 2, char mode ='C', int speed = 4, int rebon = 0);
     }
     /// <summary>
     /// Builds the printer command bytes in memory. Each command is framed as ESC, the encoded text,
@@ -137,7 +137,7 @@ namespace EVVIVAN
             Log.debug($"EcpStream Command: {cmd}");
         }
 
-        public void ResetStrem() { SetLength(0); }
+        public void ResetStream() { SetLength(0); }
 
         public void Move(int direction, int mm)
         {
@@ -149,9 +149,9 @@ namespace EVVIVAN
             Command($@"D{h1:0000},{w1:0000},{h2:0000},{w2:0000}");
         }
 
-        public void Feed(int senser = 2, int cut = 0, char feed = 'C', int speed = 4, int rebon = 0)
+        public void Feed(int sensor = 2, int cut = 0, char feed = 'C', int speed = 4, int rebon = 0)
         {
-            Command($@"T{senser:0}{cut:0}{feed}{speed:0}{rebon:0}");
+            Command($@"T{sensor:0}{cut:0}{feed}{speed:0}{rebon:0}");
         }
 
         public void FormatsClear()
@@ -176,7 +176,7 @@ namespace EVVIVAN
             Command($@"RC{no:000};{data}");
         }
 
-        public void FormatOepnFont(int no, int x, int y, int w, int h, int o = 0, string ff = "CJK",int drv = 0,int p = 0, int dir = 0, char deco = 'B')
+        public void FormatOutlineFont(int no, int x, int y, int w, int h, int o = 0, string ff = "CJK",int drv = 0,int p = 0, int dir = 0, char deco = 'B')
         {
             // Outline font commands are always sent as UTF-8, regardless of DefaultEncoding.
             Command($"PV{no:00};{x:0000},{y:0000},{w:0000},{h:0000},{o:0},{ff},{drv:0},{(p <= 0 ? '-' : '+')}{Math.Abs(p):000},{dir:00},{deco}", Encoding.UTF8);
@@ -221,11 +221,11 @@ namespace EVVIVAN
             Command($@"RB{no:00};{data}");
         }
 
-        public void Print(int count, int cut = 0, int senser = 2, char mode = 'C', int speed = 4, int rebon =0)
+        public void Print(int count, int cut = 0, int sensor = 2, char mode = 'C', int speed = 4, int rebon =0)
         {
             // Fixed-width fields: count 5 with cut 0 and the defaults produces
             // "XS;I,0005,0002C4000".
-            Command($"XS;I,{count:0000},{cut:000}{senser:0}{mode}{speed:0}{rebon:0}00");
+            Command($"XS;I,{count:0000},{cut:000}{sensor:0}{mode}{speed:0}{rebon:0}00");
         }
 
         public static Encoding DefaultEncoding { get; set; } = App.SJIS;

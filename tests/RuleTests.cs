@@ -149,7 +149,7 @@ namespace EVVIVAN.Tests
             using var stream = new EcpStream();
             stream.FormatBmpFont(1, 0, 0, 1, 1, "i", -3);
             stream.FormatBmpFont(2, 0, 0, 1, 1, "i", 3);
-            stream.FormatOepnFont(3, 0, 0, 20, 20, p: -3);
+            stream.FormatOutlineFont(3, 0, 0, 20, 20, p: -3);
 
             var cmds = Encoding.UTF8.GetString(stream.ToArray()).Split(["\n\0"], StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(["\u001bPC001;0000,0000,1,1,i,-03,00,B", "\u001bPC002;0000,0000,1,1,i,+03,00,B",
