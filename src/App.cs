@@ -118,8 +118,7 @@ namespace EVVIVAN
                 Form frm = ctx.MainForm;
                 Action act = () =>
                 {
-                    string msg = ex.Message;
-                    MessageBox.Show(frm, msg, "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(frm, ex.Message, "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 };
                 if (frm.InvokeRequired)
                 {
@@ -237,9 +236,8 @@ namespace EVVIVAN
                             case "T":
                                 {
                                     char type = Char.TryParse(o1, out char c) ? c : 'M';
-                                    int wide = gw;
                                     char isoType = Char.TryParse(o2, out char s) ? s : 'A';
-                                    p.FormatQRcode(xn, xx, xy, type, wide, isoType, dir);
+                                    p.FormatQRcode(xn, xx, xy, type, gw, isoType, dir);
                                     // continue skips to the next row; a BarcordType not listed
                                     // here defines no format but the row is still kept in bcodes
                                     // and printed by column number later.
@@ -247,8 +245,7 @@ namespace EVVIVAN
                                 }
                             case "Q":
                                 {
-                                    int wide = gw;
-                                    p.FormatDataMatrix(xn, xx, xy, wide, dir);
+                                    p.FormatDataMatrix(xn, xx, xy, gw, dir);
                                     continue;
                                 }
                             case "3":

@@ -152,13 +152,10 @@ namespace EVVIVAN.util.data
         /// </summary>
         public void SetMinMax(string key, string min, string max)
         {
-            var row1 = this[key];
-            if (row1 == null) return;
-            row1["Min"] = min;
-
-            var row2 = this[key];
-            if (row2 == null) return;
-            row2["Max"] = max;
+            var row = this[key];
+            if (row == null) return;
+            row["Min"] = min;
+            row["Max"] = max;
         }
         /// <summary>
         /// Limits are stored as text in the current culture's format.

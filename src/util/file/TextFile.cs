@@ -29,26 +29,23 @@ namespace EVVIVAN.util.file
             // Reopening closes the previous streams first, so one instance never holds two files.
             if (_fs != null) Close();
 
-            var mode = this.Mode;
-            var acces = this.Access;
-            var shre = this.Share;
-            if (mode == FileMode.Append)
+            if (Mode == FileMode.Append)
             {
-                _fs = new FileStream(path, mode, acces, shre, bufferSize: 4096, FileOptions.SequentialScan);
+                _fs = new FileStream(path, Mode, Access, Share, bufferSize: 4096, FileOptions.SequentialScan);
             }
             else
             {
-                _fs = new FileStream(path, mode, acces, shre);
+                _fs = new FileStream(path, Mode, Access, Share);
             }
 
             Encoding enc = this.Encoding;
-            if ((acces & FileAccess.Write) != 0)
+            if ((Access & FileAccess.Write) != 0)
             {
                 // Both wrappers use leaveOpen so Dispose can close them and then the underlying
                 // stream in a fixed order.
                 _sw = new StreamWriter(_fs, enc, bufferSize: 1024, leaveOpen: true);
             }
-            if ((acces & FileAccess.Read) != 0)
+            if ((Access & FileAccess.Read) != 0)
             {
                 _sr = new StreamReader(_fs, enc, detectEncodingFromByteOrderMarks: true, bufferSize: 1024, leaveOpen: true);
             }
