@@ -9,7 +9,7 @@ namespace EVVIVAN
 {
     static class App
     {
-        // システムロガスキン
+        // システムロガー
         public static Logger Logger = Logger.Default;
         // 印刷用TCPクライアント
         public static EcpClient Client => _client;
@@ -89,11 +89,11 @@ namespace EVVIVAN
             // Index 0 is the executable path; only arguments that name existing files are kept.
             for (int i = 1; i < args.Length; i++)
             {
-                string abs = args[i];
-                Logger.info($"->['{abs}']");
-                if (File.Exists(abs))
+                string arg = args[i];
+                Logger.info($"->['{arg}']");
+                if (File.Exists(arg))
                 {
-                    paths.Add(abs);
+                    paths.Add(arg);
                 }
             }
             // The first file that imports successfully becomes the current data file; the rest are
